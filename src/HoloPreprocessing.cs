@@ -75,7 +75,7 @@ namespace Velletra.Holo
 			}
 
 			// Adding default behaviors next, so that the transforms arent lost in optimization (if run)
-			if (settings.HoloBehaviour != HoloPreprocessOptions.HoloBehaviours.NoDefaults)
+			if (settings.HoloBehaviour != HoloPreprocessOptions.HoloBehaviours.Nothing)
 			{
 				ApplyDefaultBehaviors(root, settings);
 			}
@@ -227,7 +227,7 @@ namespace Velletra.Holo
 		{
 			foreach (HoloNode n in root.EnumerateAllChildrenDepthFirst())
 			{
-				if (settings.HoloBehaviour != HoloPreprocessOptions.HoloBehaviours.NoDefaults)
+				if (settings.HoloBehaviour != HoloPreprocessOptions.HoloBehaviours.Nothing)
 				{
 					// Continues past every node except objects and transforms whose count of
 					// object children is not exactly one. A transform with exactly one object
@@ -384,7 +384,7 @@ namespace Velletra.Holo
 					// Dont merge if the object is scripted, has an audio source, is protected, or has a geometry that can't be merged
 					if (objectNode.ComponentsOfType<ScriptHoloComponent>().Any() ||
 						objectNode.ComponentsOfType<AudioAssetHoloStreamComponent>().Any() ||
-						protectTransformList.Contains(objectNode.Component.ComponentId) ||
+						protectTransformList.Contains(o.ComponentId) ||
 						!ObjectIsMergable(o, root))
 					{ continue; }
 

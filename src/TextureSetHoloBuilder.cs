@@ -3,7 +3,6 @@ using Velletra.Base.Core;
 using Velletra.Base.Graphics;
 using Velletra.Base.Math;
 using Velletra.Base.Net;
-using Velletra.Base.Streams;
 using Velletra.Holo.HoloComponents;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,5 @@
 using Velletra.Base.Math;
 using Velletra.Base.Net;
-using Velletra.Base.Streams;
 using Velletra.Holo.HoloComponents;
 
 namespace Velletra.Holo

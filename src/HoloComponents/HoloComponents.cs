@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Velletra.Base.Collections;
-using Velletra.Base.Editing;
 using Velletra.Base.Math;
 using Velletra.Base.Net;
 using Velletra.Base.Serialization;

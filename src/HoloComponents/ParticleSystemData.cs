@@ -6,7 +6,6 @@ using Velletra.Base.Math;
 using Velletra.Base.Net;
 using Velletra.Base.Serialization;
 
-using Velletra.Base.Editing;
 
 namespace Velletra.Holo.HoloComponents
 {

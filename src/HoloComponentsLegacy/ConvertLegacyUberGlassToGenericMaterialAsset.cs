@@ -3,7 +3,7 @@ using Velletra.Base.Net;
 using Velletra.Base.Math;
 using Velletra.Base.Serialization;
 using Velletra.Holo.HoloComponents;
-using static Velletra.Holo.HoloIO.HoloIO;
+using static Velletra.Holo.HoloIO;
 
 namespace Velletra.Holo.HoloComponentsLegacy
 {

@@ -1,5 +1,4 @@
 using Velletra.Base.Core;
-using Velletra.Base.Localization;
 using Velletra.Base.Math;
 using System.Collections.Generic;
 
