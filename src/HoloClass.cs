@@ -449,7 +449,7 @@ namespace Velletra.Holo
 
         /// <summary>
         /// Keeps a material only if some object lists it as a dependency, and a texture only if
-        /// some material lists it, whether or not that material is then destroyed.
+        /// some kept material lists it.
         /// </summary>
         public void CleanUpUnusedAssets()
         {
@@ -470,15 +470,14 @@ namespace Velletra.Holo
             var existing_materials = new List<HoloNode>(NodesById.Values.Where(n => n.Component is GenericMaterialAssetHoloStreamComponent));
             foreach (var material in existing_materials)
             {
-                if (material.Component.Dependencies != null)
-                    foreach (var dep in material.Component.Dependencies)
-                        texturesset.Add(dep);
-
                 if (!keptset.Contains(material.Component.ComponentId))
                 {
                     //is not referenced, destroy it
                     DestroyComponent(material);
                 }
+                else if (material.Component.Dependencies != null)
+                    foreach (var dep in material.Component.Dependencies)
+                        texturesset.Add(dep);
             }
 
             //run through all textures
@@ -541,10 +540,10 @@ namespace Velletra.Holo
             if (!siblings.Any(n => n.Name == desiredName))
                 return desiredName;
 
-            // Tries suffixes _2 up to _n, where n is the sibling count. For example, 3 siblings
-            // "a", "a_2" and "a_3" try _2 and _3, both taken, so the name falls through to a
-            // random 4-character suffix.
-            for (int i = 2; i <= siblings.Count; ++i)
+            // Tries suffixes _2 up to _(n+1), where n is the sibling count; n siblings can take at
+            // most n of those n+1 names, so one is always free. For example, 3 siblings "a", "a_2"
+            // and "a_3" try _2, _3 and then _4.
+            for (int i = 2; i <= siblings.Count + 1; ++i)
             {
                 var tryname = $"{desiredName}_{i}";
                 if (!siblings.Any(n => n.Name == tryname))

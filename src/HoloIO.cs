@@ -257,9 +257,8 @@ namespace Velletra.Holo
                 // blocking writers during the load.
                 using (FileStream fileStream = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    // The progress feedback passed in is dropped here, so loads by path report no
-                    // progress.
-                    return LoadHolo(fileStream, fileStream.Length, null);
+                    // The progress feedback is handed on, so loads by path report progress too.
+                    return LoadHolo(fileStream, fileStream.Length, pf);
                 }
             }
             catch (IOException x)

@@ -81,7 +81,7 @@ namespace Velletra.Holo.HoloComponents
             else
             {
                 var mat = reader.Read<HoloComponentIdentifier>();
-                if (mat != HoloComponentIdentifier.Nothing)
+                if (mat.IsValid())
                 {
                     // A real legacy material becomes a one-element list; Nothing becomes an empty
                     // list.
