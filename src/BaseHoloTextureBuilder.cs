@@ -61,8 +61,8 @@ namespace Velletra.Holo
 					// Every PNG is assumed to be transparent, without checking its alpha. JPEG
 					// never is.
 					isTransparent = true;
-					// Dictionary.Add throws if the path is already a key.
-					cachedTransparentyByImagePath.Add(imagePath, true);
+					// Set by index, so a path cached by an earlier build is overwritten, not added twice.
+					cachedTransparentyByImagePath[imagePath] = true;
 
 					return it.ComponentId;
 				}
@@ -77,7 +77,7 @@ namespace Velletra.Holo
 					it.TextureCategory  = ImageTextureTypeEnum.Unspecified;
 
 					isTransparent = false;
-					cachedTransparentyByImagePath.Add(imagePath, false);
+					cachedTransparentyByImagePath[imagePath] = false;
 
 					return it.ComponentId;
 				}

@@ -71,9 +71,6 @@ namespace Velletra.Holo
 			cube.Transform = Matrix34.Translation(0, 0, 0);
 			cube.Size      = new Float3(0.2f, 0.2f, 0.2f);
 
-			// One box mesh instance is assigned to every geometry asset created below.
-			var mesh = ProceduralMeshCreator.GenerateBox(cube);
-
 			var rootT = r.CreateNewRootComponent<TransformNodeHoloStreamComponent>();
 			rootT.Name = "Root";
 			// Lifts the whole set slightly more than half a cube (0.11 against the 0.2 cube size),
@@ -96,16 +93,18 @@ namespace Velletra.Holo
 				if((i - extraFilesSkipped) % numItemsToPlacePerStack == 0 && ((i - extraFilesSkipped) > 0))
 					stackNum++;
 
-				// Looks the texture up by its position, which assumes every accepted file added
-				// one new texture in order. A duplicate filename reuses an existing texture and
-				// adds none.
-				var img = r.ComponentsOfType<TextureAssetHoloStreamComponent>().ToArray()[i - extraFilesSkipped]; //we want the actual component rather than the id from the rather
+				// Takes the texture from the id the builder returned, which is also right when a
+				// duplicate filename reuses an existing texture.
+				var img = r.FindNode(id).AsType<TextureAssetHoloStreamComponent>(); //we want the actual component rather than the id from the rather
 
 				var matt = r.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>();
 				matt.Name = Path.GetFileNameWithoutExtension(imgPath);
+				matt.TextureParameters["MainTex"] = img.ComponentId;
 
 				var ga = r.CreateNewRootComponent<GeometryAssetHoloStreamComponent>();
-				ga.Mesh = mesh;
+				// Each geometry asset gets its own box: the handedness conversion mirrors every
+				// asset's mesh in place.
+				ga.Mesh = ProceduralMeshCreator.GenerateBox(cube);
 
 				var o = r.CreateNewComponent<ObjectHoloStreamComponent>(rootT);
 				o.Name = Path.GetFileNameWithoutExtension(imgPath);
