@@ -155,14 +155,14 @@ namespace Velletra.Holo
 
                     sb.AppendLine();
 
-                    // The 'ops' batch is opened once, outside the handler, and this branch never
-                    // commits it.
-                    sb.AppendLine("var ops = cav.beginOperations({sendTransients:false});");
                     // Runs on every client when the synced index changes, so the actions play
                     // locally for everyone. Stops for the previous index are emitted before starts
                     // for the new one, so an item that is picked twice is stopped before it is
                     // played again.
                     sb.AppendLine("cav.on({synced:false}).valueScalar('state',false).then(v=>{");
+                    // Each change opens its own 'ops' batch and commits it at the handler's end, as
+                    // the other branches do.
+                    sb.AppendLine("var ops = cav.beginOperations({sendTransients:false});");
 
                     // Indices follow list positions, so non-singular items still use up an index
                     // but generate no branch.
@@ -186,6 +186,7 @@ namespace Velletra.Holo
                         }
                     }
 
+                    sb.AppendLine("ops.commit();");
                     sb.AppendLine("});");
                 }
             }
