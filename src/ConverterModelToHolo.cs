@@ -156,9 +156,9 @@ namespace Velletra.Holo
 		GenericMaterialAssetHoloStreamComponent ConvertMaterial(HoloRoot _holo, MaterialInfo m, bool meshesContainAO)
 		{
 			var mtl = _holo.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>();
-			// A null or empty diffuse texture path yields a null texture id under "MainTex" rather
-			// than skipping the entry.
-			mtl.TextureParameters.Add("MainTex", FindOrBuildTexture(_holo, m.DiffuseTexture)?.ComponentId);
+			// A null or empty diffuse texture path stores the empty id under "MainTex", as every
+			// other empty id slot does, so the save can write it.
+			mtl.TextureParameters.Add("MainTex", FindOrBuildTexture(_holo, m.DiffuseTexture)?.ComponentId ?? HoloComponentIdentifier.Nothing);
 			mtl.ColorParameters.Add("Color", m.Diffuse);
 			
 			mtl.Name = m.Name;
