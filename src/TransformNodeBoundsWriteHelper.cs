@@ -20,8 +20,9 @@ namespace Velletra.Holo
 		}
 
 		/// <summary>
-		/// Walks up the ancestors and pre-multiplies each transform node, so the nearest parent is
-		/// applied first. Ancestors that are not transform nodes contribute nothing.
+		/// Walks up the ancestors and post-multiplies each transform node (child * parent), so the
+		/// offset is applied first, then the nearest parent. Ancestors that are not transform nodes
+		/// contribute nothing.
 		/// </summary>
 		public static Matrix34 CalculateWorldTransform(this ObjectHoloStreamComponent obj, HoloRoot root)
 		{
@@ -37,7 +38,7 @@ namespace Velletra.Holo
 				var tNode = parentNode.Component as TransformNodeHoloStreamComponent;
 
 				if(tNode != null)
-					final = tNode.Transform * final;
+					final = final * tNode.Transform;
 
 			} while(root.NodesById.TryGetValue(parentNode.Component.ParentComponentId, out parentNode));
 
@@ -56,7 +57,7 @@ namespace Velletra.Holo
 
 		public static AxisAlignedBoundingBox CalculateModelBoundingBox(ObjectHoloStreamComponent obj, HoloRoot root, Matrix34 parentTransform)
 		{
-			// The multiplication order is the reverse of the one CalculateWorldTransform uses.
+			// The same child * parent order that CalculateWorldTransform uses.
 			var trans = obj.OffsetTransform * parentTransform;
 			var geometryBounds = CalculateObjectNodeGeometryBounds(obj, root);
 			var model = new OrientedBox(geometryBounds, trans);
@@ -119,8 +120,9 @@ namespace Velletra.Holo
 						var mesh = proceduralGeo.Mesh as ProceduralMeshPlane;
 						if (mesh == null) return null;
 
-						// Planes get a nominal thickness of 0.01 so the box is not flat.
-						return AxisAlignedBoundingBox.FromCenterAndRadius(Float3.Origin, new Float3(mesh.Width, 0.01f, mesh.Height));
+						// Half-extents are half the width and height, like the other shapes; planes
+						// get a nominal thickness of 0.01 so the box is not flat.
+						return AxisAlignedBoundingBox.FromCenterAndRadius(Float3.Origin, new Float3(mesh.Width * 0.5f, 0.01f, mesh.Height * 0.5f));
 					}
 					case ProceduralGeometryAssetHoloStreamComponent.ProceduralMeshType.CircularPlane:
 					{

@@ -150,9 +150,9 @@ namespace Velletra.Holo
 				}
 				else
 				{
-					// Both Z faces use the same UV formula and differ only in the sign of the
-					// tangent.
-					tc.X = -pos.X;
+					// The -Z face flips the sign of U from the +Z face, like every other pair of
+					// opposite faces, so U grows along its tangent.
+					tc.X = pos.X;
 					tc.Y = -pos.Y;
 					tangent = new Float3(1, 0, 0);
 				}
