@@ -44,6 +44,13 @@ namespace Velletra.Holo
 		/// </summary>
 		public static void Preprocess (HoloRoot root, HoloPreprocessOptions settings)
 		{
+			// Each run starts from empty static state, so nothing from an earlier holo is
+			// destroyed, protected or composed into this one's fixups.
+			destroyHciList.Clear();
+			protectTransformList.Clear();
+			fixupTransforms.Clear();
+			renormalizedGeometries = new Set<HoloComponentIdentifier>();
+
 			// store known preprocessing settings in the root
 			if (settings.PreventAppResize)
 			{
@@ -59,8 +66,7 @@ namespace Velletra.Holo
 			// so we need to do it before they're modified in any other way.
 			CalculateAnimationLayers(root);
 
-			// These add to the static protect list and never clear it, so entries carry over
-			// between Preprocess calls in the same process.
+			// These fill the static protect list, which this run started empty.
 			DetermineAnimatedTransformsToProtect(root);
 			DetermineSkinnedTransformsToProtect(root);
 
@@ -477,6 +483,8 @@ namespace Velletra.Holo
 				var destroyable = (HoloNode)root.FindNode(hci);
 				root.DestroyComponent(destroyable);
 			}
+			// The list is used up, so a later optimization does not destroy these ids again.
+			destroyHciList.Clear();
 			// Removing merged objects can leave transforms empty, so those are cleared afterwards.
 			RecursiveTransformClean(root);
 
@@ -490,7 +498,7 @@ namespace Velletra.Holo
 			// not block merging. A null mesh or a mesh with submeshes does block it.
 			if (!o.Geometry.IsValid()) { return true; }
 
-			var geo = root.FindNode(o.Geometry)?.ComponentOfType<GeometryAssetHoloStreamComponent>();
+			var geo = root.FindNode(o.Geometry)?.AsType<GeometryAssetHoloStreamComponent>();
 			if (geo == null) return true;
 
 			if (geo.Mesh == null) { return false; }

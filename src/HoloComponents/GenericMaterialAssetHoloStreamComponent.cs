@@ -396,15 +396,16 @@ namespace Velletra.Holo.HoloComponents
     public static class MaterialComponentExtensions
     {
         /// <summary>
-        /// Serialises through the component's Write into a UTF-8 raw writer and returns the
-        /// buffered bytes.
+        /// Serialises the body through the component's DoWrite, without the unique ComponentId,
+        /// into a UTF-8 raw writer and returns the buffered bytes, so equal materials give equal
+        /// bytes.
         /// </summary>
         public static byte[] ToMaterialDataBytes(this GenericMaterialAssetHoloStreamComponent m)
         {
             var ms = new MemoryStream();
             var w = new RawBinaryWriter(ms, Encoding.UTF8);
 
-            m.Write(w);
+            m.DoWrite(w);
             // The writer must be flushed before ToArray, or buffered bytes would be missing from
             // the result.
             w.Flush();
