@@ -24,7 +24,8 @@ namespace Velletra.Holo.Tests
                 "newmtl Textured\nKd 1 0 0\nmap_Kd " + texture + "\nnewmtl Plain\nKd 0 1 0\n");
             File.WriteAllText(Obj, "mtllib model.mtl\no Alpha\nusemtl Textured\n" +
                 "v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 0 0\nv 1 1 0\nv 0 1 0\nf 1 2 3\nf 4 5 6\n" +
-                "o Beta\nusemtl Plain\nv 2 0 0\nv 3 0 0\nv 2 0 1\nf 7 8 9\n");
+                "o Beta\nusemtl Plain\nv 2 0 0\nv 3 0 0\nv 2 0 1\nf 7 8 9\n" +
+                "o Gamma\nusemtl Textured\nf 7 9 8\n");
         }
 
         public HoloRoot Convert() => new ConverterModelToHolo().ConvertObjFromFile(Obj, new ImportSettings());
@@ -43,7 +44,7 @@ namespace Velletra.Holo.Tests
             var rootNode = Assert.Single(holo.NodesOfType<TransformNodeHoloStreamComponent>());
             Assert.Equal("Root", rootNode.AsType<TransformNodeHoloStreamComponent>().Name);
             var objects = rootNode.ComponentsOfType<ObjectHoloStreamComponent>().ToList();
-            Assert.Equal(new[] { "Alpha", "Beta" }, objects.Select(o => o.Name));
+            Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, objects.Select(o => o.Name));
 
             var alphaMesh = holo.FindNode(objects[0].Geometry).AsType<GeometryAssetHoloStreamComponent>().Mesh;
             Assert.Equal(6, alphaMesh.Vertices.Count);
@@ -55,6 +56,8 @@ namespace Velletra.Holo.Tests
             var plain = holo.FindNode(Assert.Single(objects[1].Materials)).AsType<GenericMaterialAssetHoloStreamComponent>();
             Assert.Equal("Textured", textured.Name);
             Assert.Equal("Plain", plain.Name);
+            // Gamma names the same material as Alpha, so it shares its component.
+            Assert.Equal(objects[0].Materials, objects[2].Materials);
             var texture = holo.FindNode(textured.TextureParameters["MainTex"]).AsType<TextureAssetHoloStreamComponent>();
             Assert.Equal(ObjFolder.Png, texture.ImageData);
             Assert.Equal(TextureAssetHoloStreamComponent.ImageHoloPartFormatType.Png, texture.ImageFormat);
@@ -64,7 +67,7 @@ namespace Velletra.Holo.Tests
             var path = Path.Combine(folder.Dir, "model.holo");
             HoloIO.SaveHolo(holo, path);
             var loaded = HoloIO.LoadHolo(path);
-            Assert.Equal(2, loaded.RecursiveComponentsOfType<ObjectHoloStreamComponent>().Count());
+            Assert.Equal(3, loaded.RecursiveComponentsOfType<ObjectHoloStreamComponent>().Count());
             Assert.Equal(2, loaded.RecursiveComponentsOfType<GenericMaterialAssetHoloStreamComponent>().Count());
             Assert.Equal(ObjFolder.Png, Assert.Single(loaded.RecursiveComponentsOfType<TextureAssetHoloStreamComponent>()).ImageData);
             Assert.Equal("model", loaded.RootMetadata.ObjectName);
