@@ -6,6 +6,10 @@ using Velletra.Base.Math;
 using Velletra.Holo.HoloComponents;
 using Xunit;
 
+// HoloPreprocessing keeps its working state in static fields (also used by the upgrade on load),
+// so the test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Velletra.Holo.Tests
 {
     public class PreprocessingTests
