@@ -29,7 +29,7 @@ namespace Velletra.Holo.Tests
             return t;
         }
 
-        static void AssertNear(Float3 expected, Float3 actual, float tolerance = 1e-4f)
+        internal static void AssertNear(Float3 expected, Float3 actual, float tolerance = 1e-4f)
         {
             Assert.True((expected - actual).Magnitude() <= tolerance, $"expected ({expected.X}, {expected.Y}, {expected.Z}), got ({actual.X}, {actual.Y}, {actual.Z})");
         }

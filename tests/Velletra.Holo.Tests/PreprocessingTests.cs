@@ -43,11 +43,6 @@ namespace Velletra.Holo.Tests
             return t;
         }
 
-        static void AssertNear(Float3 expected, Float3 actual, float tolerance = 1e-4f)
-        {
-            Assert.True((expected - actual).Magnitude() <= tolerance, $"expected ({expected.X}, {expected.Y}, {expected.Z}), got ({actual.X}, {actual.Y}, {actual.Z})");
-        }
-
         [Fact]
         public void Preprocess_DefaultOptions_CleansConvertedHolo_AndRunsAgain()
         {
@@ -68,7 +63,7 @@ namespace Velletra.Holo.Tests
                 Assert.All(mesh.Normals, n => Assert.InRange(n.Magnitude(), 0.999f, 1.001f));
                 Assert.Equal(4, mesh.TextureCoordinates.Count);
 
-                AssertNear(Float3.Origin, holo.RootMetadata.OverallBounds.GetCenter());
+                GeometryTests.AssertNear(Float3.Origin, holo.RootMetadata.OverallBounds.GetCenter());
                 Assert.NotEmpty(holo.RecursiveComponentsOfType<GrabbableBehaviourHoloComponent>());
             }
         }
@@ -124,8 +119,8 @@ namespace Velletra.Holo.Tests
                 Assert.Equal("OptimizedMesh-A-(2 meshes)", merged.Name);
                 Assert.Equal(48, root.FindNode(merged.Geometry).AsType<GeometryAssetHoloStreamComponent>().Mesh.Vertices.Count);
                 var box = TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(merged, root);
-                AssertNear(new Float3(9.5f, -0.5f, -0.5f), box.min);
-                AssertNear(new Float3(13.5f, 0.5f, 0.5f), box.max);
+                GeometryTests.AssertNear(new Float3(9.5f, -0.5f, -0.5f), box.min);
+                GeometryTests.AssertNear(new Float3(13.5f, 0.5f, 0.5f), box.max);
                 Assert.Equal("true", root.RootMetadata.Metadata.Single(e => e.Key == "Optimized").Value);
             }
         }
@@ -178,9 +173,9 @@ namespace Velletra.Holo.Tests
             Assert.Equal(parent.ComponentId, o.ParentComponentId);
             Assert.True(Matrix34.Matches(Matrix34.Identity, o.OffsetTransform));
             var after = TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(o, root);
-            AssertNear(before.min, after.min);
-            AssertNear(before.max, after.max);
-            AssertNear(new Float3(5, 3, 2), after.min);
+            GeometryTests.AssertNear(before.min, after.min);
+            GeometryTests.AssertNear(before.max, after.max);
+            GeometryTests.AssertNear(new Float3(5, 3, 2), after.min);
             Assert.Equal("true", root.RootMetadata.Metadata.Single(e => e.Key == "PivotsCollapsed").Value);
         }
     }
