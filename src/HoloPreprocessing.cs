@@ -99,8 +99,8 @@ namespace Velletra.Holo
 				DoCollapseImportedPivotNodes(root);
 			}
 
-			// Normalisation records scale fixups here. Recentring records its translations
-			// afterwards, so each translation is multiplied onto the right of that scale.
+			// Normalisation puts its scale on the left of each keyframe here. Recentring runs
+			// afterwards and multiplies its translations onto the right.
 			DoGeometriesPreprocessing(root, settings);
 
 			// Pretty much last one to run--re-centers the meshes so that scaling works better
@@ -113,7 +113,7 @@ namespace Velletra.Holo
 			}
 
 			// Rewrites every matrix keyframe whose target has a recorded fixup. It must come after
-			// every step that calls RecordFixupTransformMultiply.
+			// every step that records a fixup.
 			FixupAllAnimations(root, fixupTransforms);
 
 			if (settings.GenerateMissingTextureCoordinates)
@@ -720,14 +720,16 @@ namespace Velletra.Holo
 						{
 							if (ob.Geometry.IsValid())
 							{
-								// The mesh shrinks by 1/s while the offset grows by s, so the
+								// The mesh shrinks by 1/s and the offset first scales by s, so the
 								// world-space result is unchanged. For example, s = 10 scales the
-								// vertices by 0.1 and the offset by 10.
+								// vertices by 0.1 and then by 10 before the offset.
 								MeshTranslator.TranslateMesh(
 									root.FindNode(ob.Geometry).AsType<GeometryAssetHoloStreamComponent>().Mesh, Matrix34.Scale(1 / normalizationScaleComponent2));
 							}
-							ob.OffsetTransform = ob.OffsetTransform * Matrix34.Scale(normalizationScaleComponent2);
-							RecordFixupTransformMultiply(ob.ComponentId, Matrix34.Scale(normalizationScaleComponent2));
+							ob.OffsetTransform = Matrix34.Scale(normalizationScaleComponent2) * ob.OffsetTransform;
+							fixupTransforms[ob.ComponentId] = fixupTransforms.TryGetValue(ob.ComponentId, out Pair<Matrix34, Matrix34> fixup)
+								? Pair.Make(fixup.A, Matrix34.Scale(normalizationScaleComponent2) * fixup.B)
+								: Pair.Make(Matrix34.Identity, Matrix34.Scale(normalizationScaleComponent2));
 						}
 					}
 				}
@@ -774,9 +776,9 @@ namespace Velletra.Holo
 				{
 					foreach (var kf in seq.Keyframes)
 					{
-						// Applies the skin part on the left and the accumulated scaling and
-						// translation on the right of each keyframe, matching how the same
-						// matrices were applied to the static transforms.
+						// Applies the skin part and the normalisation scale on the left and the
+						// accumulated translation on the right of each keyframe, matching how the
+						// same matrices were applied to the static transforms.
 						kf.Value = fixupTransform.B * kf.Value * fixupTransform.A;
 					}
 				}
@@ -848,7 +850,7 @@ namespace Velletra.Holo
 		}
 
 		/// <summary>
-		/// Pre-multiplies trans onto every top-level transform and object, so the whole model moves
+		/// Post-multiplies trans onto every top-level transform and object, so the whole model moves
 		/// as one.
 		/// </summary>
 		public static void ApplyRootTransform (HoloRoot root, Matrix34 trans) // this is used in preview applications
@@ -857,11 +859,11 @@ namespace Velletra.Holo
 			{
 				if (rn.Component is TransformNodeHoloStreamComponent tnhsc)
 				{
-					tnhsc.Transform = trans * tnhsc.Transform;
+					tnhsc.Transform = tnhsc.Transform * trans;
 				}
 				if (rn.Component is ObjectHoloStreamComponent ohsc)
 				{
-					ohsc.OffsetTransform = trans * ohsc.OffsetTransform;
+					ohsc.OffsetTransform = ohsc.OffsetTransform * trans;
 				}
 			}
 		}

@@ -53,8 +53,7 @@ namespace Velletra.Holo
 				mesh.CreateTangentList(mesh.Vertices.Count);
 			}
 
-			// The transpose makes A, B and C the columns, so their lengths are the per-axis scale.
-			meshTransform = Matrix34.Transpose(meshTransform);
+			// Rows A, B and C are the images of the mesh's axes, so their lengths are the per-axis scale.
 			Float3 localScale = new Float3(
 				meshTransform.A.Magnitude(),
 				meshTransform.B.Magnitude(),

@@ -163,5 +163,17 @@ namespace Velletra.Holo.Tests
                 AssertNear(mesh.BoundingBox.max, box.max, 0.02f);
             }
         }
+
+        [Fact]
+        public void BoxUVs_UnderTurnedNonUniformScale_StretchTheMeshsOwnAxis()
+        {
+            var mesh = Box(2);
+            mesh.TextureCoordinates = null;
+            UVGenerator.GenerateDefaultUVsIfNonePresent(mesh, Matrix34.Scale(new Float3(1, 2, 1)) * Matrix34.RotationX((float)Math.PI / 2));
+
+            int corner = Enumerable.Range(0, mesh.Vertices.Count).First(i => mesh.Normals[i].X > 0 && mesh.Vertices[i].Equals(new Float3(1, 1, 1)));
+            Assert.Equal(1, mesh.TextureCoordinates[corner].X, 4);
+            Assert.Equal(-2, mesh.TextureCoordinates[corner].Y, 4);
+        }
     }
 }

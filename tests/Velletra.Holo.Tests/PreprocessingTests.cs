@@ -178,5 +178,46 @@ namespace Velletra.Holo.Tests
             GeometryTests.AssertNear(new Float3(5, 3, 2), after.min);
             Assert.Equal("true", root.RootMetadata.Metadata.Single(e => e.Key == "PivotsCollapsed").Value);
         }
+
+        [Fact]
+        public void NormalizeMeshes_KeepsWorldBoundsOfOffsetObject_AndScalesItsKeyframesOnTheLeft()
+        {
+            var root = new HoloRoot();
+            var mat = root.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>().ComponentId;
+            var o = AddObject(root, null, "Big", Box(new Float3(400, 400, 400)), mat, Matrix34.Translation(5, 0, 0));
+            var key = new AnimationKeyframeMatrixData { Value = Matrix34.Translation(5, 0, 0) };
+            root.CreateNewRootComponent<AnimationClipHoloComponent>().MatrixSequences.Add(
+                new AnimationKeyframeMatrixSequenceData { TargetComponent = o.ComponentId, Keyframes = { key } });
+
+            var options = AllOff();
+            options.NormalizeMeshes = true;
+            HoloPreprocessing.Preprocess(root, options);
+
+            var box = TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(o, root);
+            GeometryTests.AssertNear(new Float3(-195, -200, -200), box.min, 1e-3f);
+            GeometryTests.AssertNear(new Float3(205, 200, 200), box.max, 1e-3f);
+            Assert.True(Matrix34.Matches(Matrix34.Scale(10) * Matrix34.Translation(5, 0, 0), key.Value));
+        }
+
+        [Fact]
+        public void ApplyRootTransform_MovesTurnedAndPlainRootsByTheSameTrans()
+        {
+            var root = new HoloRoot();
+            var mat = root.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>().ComponentId;
+            var loose = AddObject(root, null, "Loose", Box(new Float3(1, 1, 1)), mat, Matrix34.Translation(1, 1, 1));
+            var turned = AddTransform(root, null, "Turned", Matrix34.RotationX(-(float)Math.PI / 2));
+            var inner = AddObject(root, turned, "Inner", Box(new Float3(1, 2, 3)), mat, Matrix34.Identity);
+            var objects = new[] { loose, inner };
+            var before = objects.Select(o => TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(o, root)).ToList();
+
+            HoloPreprocessing.ApplyRootTransform(root, Matrix34.Translation(0, 1, 0));
+
+            for (int i = 0; i < objects.Length; i++)
+            {
+                var after = TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(objects[i], root);
+                GeometryTests.AssertNear(before[i].min + new Float3(0, 1, 0), after.min);
+                GeometryTests.AssertNear(before[i].max + new Float3(0, 1, 0), after.max);
+            }
+        }
     }
 }
