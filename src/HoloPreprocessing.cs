@@ -17,16 +17,18 @@ namespace Velletra.Holo
 		static List<HoloComponentIdentifier> protectTransformList = new List<HoloComponentIdentifier>();
 
 		// The fixup transform is stored as two transforms, so they can be removed before serializing
-		// the model back out again. The first is the scaling transform, and the second is the skin transform.
+		// the model back out again. The first (A) is multiplied onto the right of each keyframe: the recentring
+		// translations and the handedness correction passed down to a node. The second (B) is multiplied onto
+		// the left: the handedness flip and the normalisation scale.
 		// They are present in the arrays if modifications have been made to the model data.
 		// If the CompressedData is deleted, and a reserialized model file loaded, the fixup transforms will be missing.
 		static Dictionary<HoloComponentIdentifier, Pair<Matrix34, Matrix34>> fixupTransforms = new Dictionary<HoloComponentIdentifier, Pair<Matrix34, Matrix34>>();
 		static Set<HoloComponentIdentifier> renormalizedGeometries = new Set<HoloComponentIdentifier>();
 
 		/// <summary>
-		/// Multiplies trans onto the right of the stored scaling part (A) and leaves the skin part
-		/// (B) unchanged. A first record starts A at trans and B at identity. For example, a
-		/// recentre by -c followed by a scale s gives A = T(-c) * S(s).
+		/// Multiplies trans onto the right of the part applied on each keyframe's right (A) and leaves
+		/// the part applied on its left (B) unchanged. A first record starts A at trans and B at
+		/// identity. For example, two recentrings by -c1 and -c2 give A = T(-c1) * T(-c2).
 		/// </summary>
 		public static void RecordFixupTransformMultiply (HoloComponentIdentifier hci, Matrix34 trans)
 		{
@@ -129,6 +131,7 @@ namespace Velletra.Holo
 			}
 
 			ComputeAndStoreGlobalMetadata(root);
+			protectTransformList.Clear();
 		}
 
 		public static void ComputeAndStoreGlobalMetadata (HoloRoot root)
@@ -348,7 +351,8 @@ namespace Velletra.Holo
 		public static void DoModelOptimization (HoloRoot root)
 		{
 			// Protection is computed here if the list is empty, so this method can also be called
-			// on its own outside Preprocess.
+			// on its own outside Preprocess. The list is emptied at its end, so the next holo
+			// computes its own.
 			if (protectTransformList.Count == 0) { DetermineAnimatedTransformsToProtect(root); }
 
 			root.RootMetadata.Metadata.Add(new MetadataHoloStreamComponent.MetadataEntry("Optimized", "true"));
@@ -490,6 +494,7 @@ namespace Velletra.Holo
 
 			root.RootMetadata.Metadata.Add(new MetadataHoloStreamComponent.MetadataEntry("OptimizationResults",
 			$"Combined {mergeCount} geometries into {meshCount}"));
+			protectTransformList.Clear();
 		}
 
 		public static bool ObjectIsMergable (ObjectHoloStreamComponent o, HoloRoot root)

@@ -126,6 +126,31 @@ namespace Velletra.Holo.Tests
         }
 
         [Fact]
+        public void DoModelOptimization_AfterAnotherHolo_ProtectsThisHolosAnimatedTransform()
+        {
+            HoloRoot AnimatedHolo()
+            {
+                var root = new HoloRoot();
+                var material = root.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>();
+                material.Name = "M";
+                var spin = AddTransform(root, null, "Spin", Matrix34.Translation(3, 0, 0));
+                AddObject(root, spin, "Body1", Box(new Float3(1, 1, 1)), material.ComponentId, Matrix34.Identity);
+                AddObject(root, spin, "Body2", Box(new Float3(1, 1, 1)), material.ComponentId, Matrix34.Identity);
+                root.CreateNewRootComponent<AnimationClipHoloComponent>().MatrixSequences.Add(
+                    new AnimationKeyframeMatrixSequenceData { TargetComponent = spin.ComponentId });
+                return root;
+            }
+
+            foreach (Action<HoloRoot> first in new Action<HoloRoot>[] { HoloPreprocessing.DoModelOptimization, h => HoloPreprocessing.Preprocess(h, AllOff()) })
+            {
+                first(AnimatedHolo());
+                var second = AnimatedHolo();
+                HoloPreprocessing.DoModelOptimization(second);
+                Assert.Equal(new[] { "Body1", "Body2" }, second.RecursiveComponentsOfType<ObjectHoloStreamComponent>().Select(o => o.Name).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
         public void UnifyIdenticalMaterials_KeepsOneOfTwoEqualMaterials_AndRelinks()
         {
             var root = new HoloRoot();
