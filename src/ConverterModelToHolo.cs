@@ -67,7 +67,7 @@ namespace Velletra.Holo
 				DebugOutput.Warning("Obj-Dependent File '" + depPath + "' not found.");
 				return null;
 			}
-			catch (IOException ex)
+			catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
 			{
 				DebugOutput.Warning(string.Format("Obj-Dependent File '{0}' not accessible: {1}.", depPath, ex));
 				return null;

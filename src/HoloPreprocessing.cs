@@ -23,7 +23,8 @@ namespace Velletra.Holo
 		// They are present in the arrays if modifications have been made to the model data.
 		// If the CompressedData is deleted, and a reserialized model file loaded, the fixup transforms will be missing.
 		static Dictionary<HoloComponentIdentifier, Pair<Matrix34, Matrix34>> fixupTransforms = new Dictionary<HoloComponentIdentifier, Pair<Matrix34, Matrix34>>();
-		static Set<HoloComponentIdentifier> renormalizedGeometries = new Set<HoloComponentIdentifier>();
+		// The normalisation scale each geometry's mesh was given, so a shared mesh is scaled once.
+		static Dictionary<HoloComponentIdentifier, float> renormalizedGeometries = new Dictionary<HoloComponentIdentifier, float>();
 
 		/// <summary>
 		/// Multiplies trans onto the right of the part applied on each keyframe's right (A) and leaves
@@ -51,7 +52,7 @@ namespace Velletra.Holo
 			destroyHciList.Clear();
 			protectTransformList.Clear();
 			fixupTransforms.Clear();
-			renormalizedGeometries = new Set<HoloComponentIdentifier>();
+			renormalizedGeometries = new Dictionary<HoloComponentIdentifier, float>();
 
 			// store known preprocessing settings in the root
 			if (settings.PreventAppResize)
@@ -482,8 +483,10 @@ namespace Velletra.Holo
 			}
 
 			// Take the temporary storage of destroyable HCIs and trim the associated components out of the tree, clearing up hierarchy issues
-			foreach (var hci in destroyHciList.ToList())
+			foreach (var hci in destroyHciList.Distinct().ToList())
 			{
+				// A geometry that an object left in the tree still uses is kept.
+				if (root.RecursiveComponentsOfType<ObjectHoloStreamComponent>().Any(o => hci.Equals(o.Geometry) && !destroyHciList.Contains(o.ComponentId))) { continue; }
 				var destroyable = (HoloNode)root.FindNode(hci);
 				root.DestroyComponent(destroyable);
 			}
@@ -548,13 +551,12 @@ namespace Velletra.Holo
 				}
 				if (ob.Geometry.IsValid())
 				{
-					Mesh m = (root.FindNode(ob.Geometry).AsType<GeometryAssetHoloStreamComponent>()).Mesh;
-					// This changes the shared mesh in place. The geometry is then marked for
-					// deletion, so nothing else keeps the baked version.
+					// Bakes a copy, so a mesh that other objects share keeps its own vertices.
+					Mesh m = (root.FindNode(ob.Geometry).AsType<GeometryAssetHoloStreamComponent>()).Mesh.CloneComponetUsingBinary();
 					MeshTranslator.TranslateMesh(m, obTransform);
 					meshList.Add(m);
 
-					// We need to delete the Mesh Asset this materials references, as it will no longer be used.
+					// We need to delete the Mesh Asset this materials references, unless an object that is not merged still uses it.
 					destroyHciList.Add(ob.Geometry);
 
 					// Materials are allowed to still exist as isolated units.
@@ -653,13 +655,13 @@ namespace Velletra.Holo
 						float normalizationmaximumDimension = 100;
 						float normalizationminimumDimension = 0.01f;
 						float totalScaleFactor = 1;
-						// Sizes between 0.01 and 100 give a factor of 1. The result is at least 1
-						// on both sides of that range. For example, a size of 0.001 gives 10 and a
-						// size of 500 gives 5.
+						// Sizes between 0.01 and 100 give a factor of 1. Below that range the factor
+						// is under 1, so the mesh grows; above it the factor is over 1, so the mesh
+						// shrinks. For example, a size of 0.001 gives 0.1 and a size of 500 gives 5.
 						if (objectSize < normalizationminimumDimension)
 						{
 							// Bring up to the minimum dimension
-							totalScaleFactor = normalizationminimumDimension / objectSize;
+							totalScaleFactor = objectSize / normalizationminimumDimension;
 						}
 						else if (objectSize > normalizationmaximumDimension)
 						{
@@ -679,13 +681,6 @@ namespace Velletra.Holo
 
 						if (ob.Geometry.IsValid())
 						{
-							// Warn if this geometry was already seen.
-							if (renormalizedGeometries.Contains(ob.Geometry))
-							{
-								DebugOutput.Out("error", "Multiply linked geometry issue when normalizing meshes.");
-							}
-							renormalizedGeometries.Insert(ob.Geometry);
-
 							var triStats = MeshOperator.CalculateTriangleAreaStatistics(
 								root.FindNode(ob.Geometry).AsType<GeometryAssetHoloStreamComponent>().Mesh);
 							// Do not normalize components smaller than 1 micron;
@@ -711,8 +706,9 @@ namespace Velletra.Holo
 						}
 
 						float normalizationScaleComponent2 = 1;
-						// When mag is 1 the two scales multiply. Otherwise the larger of the two
-						// is used, so they are never stacked.
+						// When mag is 1 or less (a small object) the two scales multiply, so tiny
+						// triangles hold back the growth. Otherwise the larger of the two is used,
+						// so they are never stacked.
 						if (mag <= 1) {
 							normalizationScaleComponent2 = mag * normalizationScaleComponent2Multiplier;
 						}
@@ -721,9 +717,15 @@ namespace Velletra.Holo
 							normalizationScaleComponent2 = Math.Max(mag, normalizationScaleComponent2Multiplier);
 						}
 
+						// A mesh shared with an object normalised earlier was scaled then: this object
+						// takes the same scale, and the mesh is not scaled a second time.
+						bool meshScaledBefore = ob.Geometry.IsValid() && !renormalizedGeometries.TryAdd(ob.Geometry, normalizationScaleComponent2);
+						if (meshScaledBefore)
+							normalizationScaleComponent2 = renormalizedGeometries[ob.Geometry];
+
 						if (Math.Abs(normalizationScaleComponent2 - 1) > 0.001)
 						{
-							if (ob.Geometry.IsValid())
+							if (ob.Geometry.IsValid() && !meshScaledBefore)
 							{
 								// The mesh shrinks by 1/s and the offset first scales by s, so the
 								// world-space result is unchanged. For example, s = 10 scales the

@@ -74,7 +74,7 @@ namespace Velletra.Holo.Tests
         }
 
         [Fact]
-        public void ConvertObjFromFile_MissingObjGivesNull_MissingTextureOnlyWarns()
+        public void ConvertObjFromFile_MissingObjGivesNull_MissingOrUnreadableTextureOnlyWarns()
         {
             using var folder = new ObjFolder("absent.png");
             Assert.Null(new ConverterModelToHolo().ConvertObjFromFile(Path.Combine(folder.Dir, "none.obj"), new ImportSettings()));
@@ -83,6 +83,11 @@ namespace Velletra.Holo.Tests
             var texture = Assert.Single(holo.RecursiveComponentsOfType<TextureAssetHoloStreamComponent>());
             Assert.Empty(texture.ImageData ?? new byte[0]);
             HoloIO.SaveHolo(holo, new MemoryStream());
+
+            // A texture that can't be opened (here a folder, refused like a file without read rights) only warns too.
+            using var unreadable = new ObjFolder("pictures");
+            Directory.CreateDirectory(Path.Combine(unreadable.Dir, "pictures"));
+            Assert.Empty(Assert.Single(unreadable.Convert().RecursiveComponentsOfType<TextureAssetHoloStreamComponent>()).ImageData ?? new byte[0]);
         }
 
         [Fact]

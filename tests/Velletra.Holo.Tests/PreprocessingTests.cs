@@ -101,6 +101,8 @@ namespace Velletra.Holo.Tests
             {
                 var root = new HoloRoot();
                 var mat = root.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>().ComponentId;
+                var mat2 = root.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>().ComponentId;
+                var mat3 = root.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>().ComponentId;
                 var parent = AddTransform(root, null, "Parent", Matrix34.Translation(10, 0, 0));
                 var a = AddObject(root, parent, "A", Box(new Float3(1, 1, 1)), mat, Matrix34.Identity);
                 var b = AddObject(root, parent, "B", Box(new Float3(1, 1, 1)), mat, Matrix34.Translation(3, 0, 0));
@@ -108,6 +110,11 @@ namespace Velletra.Holo.Tests
                 withSubMeshes.SubMeshes = new List<SubMesh> { new SubMesh { FirstFace = 0, FaceCount = 12 } };
                 var c = AddObject(root, parent, "C", withSubMeshes, mat, Matrix34.Identity);
                 var d = AddObject(root, parent, "D", null, mat, Matrix34.Identity);
+                // E and F share one mesh, and G, which is not merged, uses it too.
+                var e = AddObject(root, parent, "E", Box(new Float3(1, 1, 1)), mat2, Matrix34.Translation(0, 5, 0));
+                var f = AddObject(root, parent, "F", null, mat2, Matrix34.Translation(0, 8, 0));
+                var g = AddObject(root, parent, "G", null, mat3, Matrix34.Identity);
+                f.Geometry = g.Geometry = e.Geometry;
 
                 HoloPreprocessing.DoModelOptimization(root);
 
@@ -115,13 +122,20 @@ namespace Velletra.Holo.Tests
                 Assert.Null(root.FindNode(b.ComponentId));
                 Assert.NotNull(root.FindNode(c.ComponentId));
                 Assert.NotNull(root.FindNode(d.ComponentId));
-                var merged = Assert.Single(root.RecursiveComponentsOfType<ObjectHoloStreamComponent>(), o => o.Name.StartsWith("OptimizedMesh-"));
+                var merged = Assert.Single(root.RecursiveComponentsOfType<ObjectHoloStreamComponent>(), o => o.Name.StartsWith("OptimizedMesh-A"));
                 Assert.Equal("OptimizedMesh-A-(2 meshes)", merged.Name);
                 Assert.Equal(48, root.FindNode(merged.Geometry).AsType<GeometryAssetHoloStreamComponent>().Mesh.Vertices.Count);
                 var box = TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(merged, root);
                 GeometryTests.AssertNear(new Float3(9.5f, -0.5f, -0.5f), box.min);
                 GeometryTests.AssertNear(new Float3(13.5f, 0.5f, 0.5f), box.max);
                 Assert.Equal("true", root.RootMetadata.Metadata.Single(e => e.Key == "Optimized").Value);
+
+                var mergedEF = Assert.Single(root.RecursiveComponentsOfType<ObjectHoloStreamComponent>(), o => o.Name == "OptimizedMesh-E-(2 meshes)");
+                box = TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(mergedEF, root);
+                GeometryTests.AssertNear(new Float3(9.5f, 4.5f, -0.5f), box.min);
+                GeometryTests.AssertNear(new Float3(10.5f, 8.5f, 0.5f), box.max);
+                var kept = root.FindNode(g.Geometry).AsType<GeometryAssetHoloStreamComponent>().Mesh;
+                GeometryTests.AssertNear(new Float3(0.5f, 0.5f, 0.5f), kept.BoundingBox.max);
             }
         }
 
@@ -205,11 +219,16 @@ namespace Velletra.Holo.Tests
         }
 
         [Fact]
-        public void NormalizeMeshes_KeepsWorldBoundsOfOffsetObject_AndScalesItsKeyframesOnTheLeft()
+        public void NormalizeMeshes_KeepsWorldBoundsOfOffsetAndSharedObjects_GrowsTinyOnes_AndScalesKeyframesOnTheLeft()
         {
             var root = new HoloRoot();
             var mat = root.CreateNewRootComponent<GenericMaterialAssetHoloStreamComponent>().ComponentId;
             var o = AddObject(root, null, "Big", Box(new Float3(400, 400, 400)), mat, Matrix34.Translation(5, 0, 0));
+            // Twin shares Big's mesh, which must be scaled once for both.
+            var twin = AddObject(root, null, "Twin", null, mat, Matrix34.Translation(-500, 0, 0));
+            twin.Geometry = o.Geometry;
+            // A unit box under a 0.0001 scale is far below the minimum size: its mesh grows by 100.
+            var tiny = AddObject(root, AddTransform(root, null, "Units", Matrix34.Scale(0.0001f)), "Tiny", Box(new Float3(1, 1, 1)), mat, Matrix34.Identity);
             var key = new AnimationKeyframeMatrixData { Value = Matrix34.Translation(5, 0, 0) };
             root.CreateNewRootComponent<AnimationClipHoloComponent>().MatrixSequences.Add(
                 new AnimationKeyframeMatrixSequenceData { TargetComponent = o.ComponentId, Keyframes = { key } });
@@ -221,7 +240,14 @@ namespace Velletra.Holo.Tests
             var box = TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(o, root);
             GeometryTests.AssertNear(new Float3(-195, -200, -200), box.min, 1e-3f);
             GeometryTests.AssertNear(new Float3(205, 200, 200), box.max, 1e-3f);
+            var twinBox = TransformNodeBoundsWriteHelper.CalculateWorldBoundingBox(twin, root);
+            GeometryTests.AssertNear(new Float3(-700, -200, -200), twinBox.min, 1e-3f);
+            GeometryTests.AssertNear(new Float3(-300, 200, 200), twinBox.max, 1e-3f);
             Assert.True(Matrix34.Matches(Matrix34.Scale(10) * Matrix34.Translation(5, 0, 0), key.Value));
+
+            var tinyMesh = root.FindNode(tiny.Geometry).AsType<GeometryAssetHoloStreamComponent>().Mesh;
+            GeometryTests.AssertNear(new Float3(50, 50, 50), tinyMesh.BoundingBox.max, 1e-3f);
+            Assert.True(Matrix34.Matches(Matrix34.Scale(0.01f), tiny.OffsetTransform));
         }
 
         [Fact]
