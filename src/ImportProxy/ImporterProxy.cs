@@ -6,6 +6,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Velletra.Holo.ImportProxy
@@ -31,6 +32,8 @@ namespace Velletra.Holo.ImportProxy
         IProcessFeedback pf;
 
         IDisposable mainProgressStep;
+
+        CancellationTokenRegistration? cancelRegistration;
 
         /// <summary>
         /// Null until the importer has exited with code 0, so callers cannot pick up a partial or
@@ -89,8 +92,8 @@ namespace Velletra.Holo.ImportProxy
                     pf?.Messages?.Error($"Could not find Importer.exe in expected path {Path.GetFullPath(exe)}.");
                     
                     // Setup failures use negative return codes (-2 for a missing executable, -3
-                    // for a missing input or a failed start) so they never clash with an exit code
-                    // of 0.
+                    // for a missing input or a failed start, -4 for a cancel) so they never clash
+                    // with an exit code of the importer.
                     ReturnCode = -2;
                     status.Value = ImportStatusEnum.Failed;
                     liveTaskCompletion.SetException(new ApplicationException($"Could not find Importer.exe in expected path {Path.GetFullPath(exe)}."));
@@ -163,7 +166,7 @@ namespace Velletra.Holo.ImportProxy
             liveProcess.BeginErrorReadLine();
 
             // Registered last, so a cancel request can only arrive once a process exists to kill.
-            pf?.CancelToken.Register(new Action(OnCancelRequested));
+            cancelRegistration = pf?.CancelToken.Register(new Action(OnCancelRequested));
 
             return liveTaskCompletion.Task;
         }
@@ -239,6 +242,13 @@ namespace Velletra.Holo.ImportProxy
             // Runs whether or not reporting the result succeeded.
             mainProgressStep?.Dispose();
             mainProgressStep = null;
+
+            // The run is over, so a later cancel request finds nothing to cancel. The process is
+            // released once its last output lines are delivered.
+            cancelRegistration?.Dispose();
+            liveProcess.WaitForExit();
+            liveProcess.Dispose();
+            liveProcess = null;
         }
 
         private void LiveProcess_ErrorDataReceived (object sender, DataReceivedEventArgs e)
@@ -332,6 +342,7 @@ namespace Velletra.Holo.ImportProxy
                 catch (InvalidOperationException) 
                 {
                 }
+                liveProcess.Dispose();
                 // Cleared so a second Cancel, such as from the cancel token, does nothing.
                 liveProcess = null;
 
@@ -343,7 +354,7 @@ namespace Velletra.Holo.ImportProxy
                 mainProgressStep?.Dispose();
                 mainProgressStep = null;
                 
-                ReturnCode = 4;
+                ReturnCode = -4;
             }
         }
 

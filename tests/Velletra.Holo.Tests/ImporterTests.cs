@@ -35,7 +35,8 @@ namespace Velletra.Holo.Tests
 
             public IProcessProgress Progress => this;
             public IProcessMessages Messages => this;
-            public CancellationToken CancelToken => CancellationToken.None;
+            public readonly CancellationTokenSource Cancel = new CancellationTokenSource();
+            public CancellationToken CancelToken => Cancel.Token;
 
             void Add(string line)
             {
@@ -121,6 +122,11 @@ namespace Velletra.Holo.Tests
             Assert.True(feedback.Has("info:", "Importer exited with code (0)"));
             Assert.DoesNotContain(feedback.Lines, l => l.StartsWith("error"));
             Assert.Contains("progress: 0.4:0.4:Preprocessing", File.ReadAllText(log));
+
+            // A cancel request after the run has finished changes nothing.
+            feedback.Cancel.Cancel();
+            Assert.Equal(ImportStatusEnum.Complete, proxy.Status.Value);
+            Assert.Equal(output, proxy.OutputFilename);
         }
 
         [Fact]
