@@ -144,12 +144,21 @@ namespace Velletra.Holo
                     // for example 0..2 for three actions.
                     sb.AppendLine("cav.prop.declareScalarProperty('state', {default:-1, meta:{base:{name:'Live Action Index',description:'Live Action Index',category:'Scripted',isAdvanced:true},edit:{uiIncrement:1,uiMinimum:0,uiMaximum:" + (indexLength - 1) + "}}});");
 
+                    // Each click picks the next index. Loop advances and wraps it: with three actions
+                    // it goes 0, 1, 2, 0, and from the default -1 it goes to 0. Random picks any
+                    // index. Swing turns at either end: 0, 1, 2, 1, 0, 1.
+                    string nextIndex = $"(cav.data.prop.findScalar('state').value+1)%{indexLength}";
+                    if (multiAct.SequenceType == ActionDefMulti.MultiSequenceTypeEnum.Random)
+                        nextIndex = $"Math.floor(Math.random()*{indexLength})";
+                    else if (multiAct.SequenceType == ActionDefMulti.MultiSequenceTypeEnum.Swing)
+                    {
+                        sb.AppendLine($"var dir = 1; function swing(s) {{ if (s + dir < 0 || s + dir >= {indexLength}) dir = -dir; return Math.min(Math.max(s + dir, 0), {indexLength - 1}); }}");
+                        nextIndex = "swing(cav.data.prop.findScalar('state').value)";
+                    }
+
                     sb.AppendLine("cav.on({synced:true,cooldown:.5}).interaction({interactionType:'interact'}, cav.data.view.contextual()).then(v=>{");
                     sb.AppendLine("\tvar stateOps = cav.beginOperations({});");
-                    // Each click advances the index and wraps it. With three actions it goes 0, 1,
-                    // 2, 0; from the default -1 it goes to 0. Loop, Random and Swing all produce
-                    // this same stepping.
-                    sb.AppendLine($"\tstateOps.prop.updateScalar('state', (cav.data.prop.findScalar('state').value+1)%{indexLength});");
+                    sb.AppendLine($"\tstateOps.prop.updateScalar('state', {nextIndex});");
                     sb.AppendLine("\tstateOps.commit();");
                     sb.AppendLine("});");
 

@@ -59,6 +59,17 @@ namespace Velletra.Holo.Tests
             Assert.Contains("if (v.value == 0)", stateHandler);
             Assert.Contains("byName('Close')", stateHandler);
             AssertBatchesCommitted(loop);
+
+            // Random and Swing pick the next index their own way.
+            string Pick(ActionDefMulti.MultiSequenceTypeEnum type, out string script)
+            {
+                script = Helper(Multi(type, new ActionDefMessageBox(), new ActionDefMessageBox(), new ActionDefMessageBox())).ComposeScript(false);
+                AssertBatchesCommitted(script);
+                return Regex.Match(script, @"updateScalar\('state', (.*)\);").Groups[1].Value;
+            }
+            Assert.Equal("Math.floor(Math.random()*3)", Pick(ActionDefMulti.MultiSequenceTypeEnum.Random, out _));
+            Assert.Equal("swing(cav.data.prop.findScalar('state').value)", Pick(ActionDefMulti.MultiSequenceTypeEnum.Swing, out var swing));
+            Assert.Contains("function swing(s) { if (s + dir < 0 || s + dir >= 3) dir = -dir; return Math.min(Math.max(s + dir, 0), 2); }", swing);
         }
 
         [Fact]
