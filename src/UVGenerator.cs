@@ -114,13 +114,13 @@ namespace Velletra.Holo
 				{
 					tc.X = pos.Z;
 					tc.Y = -pos.Y;
-					tangent = new Float3(0, 0, -1);
+					tangent = new Float3(0, 0, 1);
 				}
 				else
 				{
 					tc.X = -pos.Z;
 					tc.Y = -pos.Y;
-					tangent = new Float3(0, 0, 1);
+					tangent = new Float3(0, 0, -1);
 				}
 			}
 			else if (an.Y > an.Z)

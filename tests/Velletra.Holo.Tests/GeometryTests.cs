@@ -107,12 +107,10 @@ namespace Velletra.Holo.Tests
                 for (int i = 0; i < 24; i++)
                 {
                     Assert.Equal(0f, Float3.Dot(mesh.Tangents[i], mesh.Normals[i]));
-                    if (mesh.Normals[i].Z == 0)
-                        continue;
-                    // On both Z faces U grows along the tangent, so neither face is mirrored.
+                    // On every face U grows along the tangent, so no face is mirrored.
                     for (int j = 0; j < 24; j++)
                     {
-                        if (mesh.Normals[j].Z == mesh.Normals[i].Z)
+                        if (mesh.Normals[j].Equals(mesh.Normals[i]))
                             Assert.Equal(Float3.Dot(mesh.Vertices[j] - mesh.Vertices[i], mesh.Tangents[i]), mesh.TextureCoordinates[j].X - mesh.TextureCoordinates[i].X, 4);
                     }
                 }
