@@ -12,7 +12,7 @@ namespace Velletra.Holo
 	public class BaseHoloTextureBuilder : ITextureBuilder
 	{
 		/// <summary>
-		/// Keyed by the full path, while reuse of an existing texture is decided by filename only.
+		/// Keyed by filename, the same key that decides the reuse of an existing texture.
 		/// </summary>
 		protected Dictionary<string, bool> cachedTransparentyByImagePath = new Dictionary<string, bool>();
 
@@ -41,7 +41,7 @@ namespace Velletra.Holo
 			{
 				// A texture that was added by other code has no cache entry here, so it is treated
 				// as opaque.
-				isTransparent = cachedTransparentyByImagePath.Lookup(imagePath) ?? false;
+				isTransparent = cachedTransparentyByImagePath.Lookup(imageFilename) ?? false;
 				return existing.ComponentId;
 			}
 
@@ -61,8 +61,8 @@ namespace Velletra.Holo
 					// Every PNG is assumed to be transparent, without checking its alpha. JPEG
 					// never is.
 					isTransparent = true;
-					// Set by index, so a path cached by an earlier build is overwritten, not added twice.
-					cachedTransparentyByImagePath[imagePath] = true;
+					// Set by index, so a name cached by an earlier build is overwritten, not added twice.
+					cachedTransparentyByImagePath[imageFilename] = true;
 
 					return it.ComponentId;
 				}
@@ -77,7 +77,7 @@ namespace Velletra.Holo
 					it.TextureCategory  = ImageTextureTypeEnum.Unspecified;
 
 					isTransparent = false;
-					cachedTransparentyByImagePath[imagePath] = false;
+					cachedTransparentyByImagePath[imageFilename] = false;
 
 					return it.ComponentId;
 				}

@@ -280,7 +280,8 @@ namespace Velletra.Holo
                 if (dependency != null && dependency.IsValid())
                     if (!enumeratedSet.Contains(dependency))
                     {
-                        if (NodesById.TryGetValue(dependency, out var depNode))
+                        // A dependency inside this node's own subtree comes after it, with its children.
+                        if (NodesById.TryGetValue(dependency, out var depNode) && !node.EnumerateAllChildrenDepthFirst().Contains(depNode))
                         {
                             foreach (var depChild in DoEnumerateAllChildrenDepthAndDependencyFirst(depNode, enumeratedSet))
                             {

@@ -33,9 +33,8 @@ namespace Velletra.Holo
 			var bw = new VersionedBinaryWriter(bms, HoloIO.HOLO_Current);
 			b.DoWrite(bw);
 
-			// GetBuffer returns the whole internal array including unused capacity, so the
-			// comparison covers those trailing bytes too.
-			return System.Linq.Enumerable.SequenceEqual(ms.GetBuffer(), bms.GetBuffer());
+			// Only the written bytes are compared, not the stream's unused capacity.
+			return System.Linq.Enumerable.SequenceEqual(ms.ToArray(), bms.ToArray());
 		}
 		
 		public bool Equals(AHoloStreamComponent x, AHoloStreamComponent y)
@@ -52,7 +51,7 @@ namespace Velletra.Holo
 			var writer = new VersionedBinaryWriter(ms, HoloIO.HOLO_Current);
 			obj.DoWrite(writer);
 
-			return ComputeHash(ms.GetBuffer());
+			return ComputeHash(ms.ToArray());
 		}
 
 		public static int ComputeHash(byte[] data)

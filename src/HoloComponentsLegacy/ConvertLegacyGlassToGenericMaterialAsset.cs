@@ -49,13 +49,13 @@ namespace Velletra.Holo.HoloComponentsLegacy
             }
             else if (reflectivity >= 0.99)
             {
-                // The denominator goes to zero as R approaches 1, so values of 0.99 and above are
-                // clamped to 100.
+                // The denominator goes to zero as R approaches 1, so n is clamped to 100, which
+                // R reaches at about 0.96.
                 ScalarParameters["IndexOfRefraction"] = 100;
             }
             else
             {
-                ScalarParameters["IndexOfRefraction"] = (1 + Math.Sqrt(reflectivity)) / (1 - Math.Sqrt(reflectivity));
+                ScalarParameters["IndexOfRefraction"] = Math.Min(100, (1 + Math.Sqrt(reflectivity)) / (1 - Math.Sqrt(reflectivity)));
             }
 
             if (string.IsNullOrEmpty(Name))
