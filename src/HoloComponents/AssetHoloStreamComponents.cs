@@ -9,7 +9,7 @@ namespace Velletra.Holo.HoloComponents
 	/// </summary>
 	public class CubeTextureAssetHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)11);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(11);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -33,7 +33,7 @@ namespace Velletra.Holo.HoloComponents
 	/// </summary>
 	public class LightmapHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)16);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(16);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -57,7 +57,7 @@ namespace Velletra.Holo.HoloComponents
 	/// </summary>
 	public class SkyboxUnifiedHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)17);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(17);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -81,7 +81,7 @@ namespace Velletra.Holo.HoloComponents
 	/// </summary>
 	public class CameraHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)18);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(18);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 

@@ -15,7 +15,7 @@ namespace Velletra.Holo.HoloComponents
 	#region GrabbableBehaviourHoloComponent
 	public class GrabbableBehaviourHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)40);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(40);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -38,7 +38,7 @@ namespace Velletra.Holo.HoloComponents
 	#region SolidSurfaceHoloComponent
 	public class SolidSurfaceHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)41);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(41);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -61,7 +61,7 @@ namespace Velletra.Holo.HoloComponents
 	#region EyeBehaviourHoloComponent
 	public class EyeBehaviourHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)42);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(42);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -84,7 +84,7 @@ namespace Velletra.Holo.HoloComponents
 	#region UserStreamSurfaceHoloComponent
 	public class UserStreamSurfaceHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)43);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(43);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -107,7 +107,7 @@ namespace Velletra.Holo.HoloComponents
 	#region PaintSourceBehaviourHoloComponent
 	public class PaintSourceBehaviourHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)44);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(44);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -130,7 +130,7 @@ namespace Velletra.Holo.HoloComponents
 	#region VisibilityOverrideDisableARHoloComponent
 	public class VisibilityOverrideDisableARHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)46);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(46);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -153,7 +153,7 @@ namespace Velletra.Holo.HoloComponents
 	#region FocusLocusHoloComponent
 	public class FocusLocusHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)47);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(47);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -179,7 +179,7 @@ namespace Velletra.Holo.HoloComponents
 	/// </summary>
 	public class ARTrackerBehaviourHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)45);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(45);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 

@@ -10,7 +10,7 @@ namespace Velletra.Holo.HoloComponents
 	/// </summary>
 	public class GeometryAssetHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)12);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(12);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 

@@ -37,7 +37,7 @@ namespace Velletra.Holo.HoloComponents
 	#region SceneStateHoloComponent
 	public class SceneStateHoloComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)80);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(80);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -135,7 +135,7 @@ namespace Velletra.Holo.HoloComponents
 	#region ScriptHoloComponent
 	public class ScriptHoloComponent : ABehaviourHoloComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)100);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(100);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -158,7 +158,7 @@ namespace Velletra.Holo.HoloComponents
 	#region MetadataHoloStreamComponent
 	public class MetadataHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)5);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(5);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
@@ -223,7 +223,7 @@ namespace Velletra.Holo.HoloComponents
 	#region RootMetadataHoloStreamComponent
 	public class RootMetadataHoloStreamComponent : MetadataHoloStreamComponent
 	{
-		public static HoloTypeIdentifier rootMetadataTypeIdentifier = new HoloTypeIdentifier((ushort)1);
+		public static HoloTypeIdentifier rootMetadataTypeIdentifier = new HoloTypeIdentifier(1);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = rootMetadataTypeIdentifier;
 

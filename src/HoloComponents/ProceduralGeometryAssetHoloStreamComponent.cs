@@ -9,7 +9,7 @@ namespace Velletra.Holo.HoloComponents
 	/// </summary>
 	public class ProceduralGeometryAssetHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)13);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(13);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 

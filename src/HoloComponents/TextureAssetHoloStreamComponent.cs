@@ -10,7 +10,7 @@ namespace Velletra.Holo.HoloComponents
 	/// </summary>
 	public class TextureAssetHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)10);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(10);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 

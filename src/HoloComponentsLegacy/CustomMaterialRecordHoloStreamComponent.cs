@@ -9,7 +9,7 @@ namespace Velletra.Holo.HoloComponentsLegacy
 	/// </summary>
 	public class CustomMaterialRecordHoloStreamComponent : AHoloStreamComponent
 	{
-		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier((ushort)302);
+		public static HoloTypeIdentifier typeIdentifier = new HoloTypeIdentifier(302);
 
 		public override HoloTypeIdentifier ComponentTypeId { get; } = typeIdentifier;
 
