@@ -266,14 +266,14 @@ namespace Velletra.Holo
                 // 0.5 s.
                 var frameTime = (i + frameIndStart) / 30f;
 
-                var mtiF = matdata[i];
+                var frameInputs = matdata[i];
 
                 if (diffR != null)
                 {
                     diffR.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.diffuse.r,
+                        Value = frameInputs.diffuse.r,
                     });
                 }
                 
@@ -282,7 +282,7 @@ namespace Velletra.Holo
                     diffG.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.diffuse.g,
+                        Value = frameInputs.diffuse.g,
                     });
                 }
 
@@ -291,7 +291,7 @@ namespace Velletra.Holo
                     diffB.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.diffuse.b,
+                        Value = frameInputs.diffuse.b,
                     });
                 }
                 
@@ -300,7 +300,7 @@ namespace Velletra.Holo
                     diffA.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.diffuse.a,
+                        Value = frameInputs.diffuse.a,
                     });
                 }
 
@@ -314,7 +314,7 @@ namespace Velletra.Holo
                     specI.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = (float)mtiF.specular.Intensity(),
+                        Value = (float)frameInputs.specular.Intensity(),
                     });
                 }
 
@@ -323,7 +323,7 @@ namespace Velletra.Holo
                     specR.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.specular.r,
+                        Value = frameInputs.specular.r,
                     });
                 }
 
@@ -332,7 +332,7 @@ namespace Velletra.Holo
                     specG.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.specular.g,
+                        Value = frameInputs.specular.g,
                     });
                 }
 
@@ -341,7 +341,7 @@ namespace Velletra.Holo
                     specB.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.specular.b,
+                        Value = frameInputs.specular.b,
                     });
                 }
                 
@@ -353,7 +353,7 @@ namespace Velletra.Holo
                     emiR.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.emissive.r,
+                        Value = frameInputs.emissive.r,
                     });
                 }
 
@@ -362,7 +362,7 @@ namespace Velletra.Holo
                     emiG.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.emissive.g,
+                        Value = frameInputs.emissive.g,
                     });
                 }
                 if (emiB != null)
@@ -370,7 +370,7 @@ namespace Velletra.Holo
                     emiB.Keyframes.Add(new AnimationKeyframeSingleData
                     {
                         Time = frameTime,
-                        Value = mtiF.emissive.b,
+                        Value = frameInputs.emissive.b,
                     });
                 }
 

@@ -12,56 +12,55 @@ namespace Velletra.Holo
     {
         /// <summary>
         /// Returns HoloComponentIdentifier.Nothing for a missing file or an unsupported extension.
-        /// The path parameter is the audio file, despite its name.
         /// </summary>
-        public static HoloComponentIdentifier BuildAudioComponentFromFile(HoloRoot root, string imagePath)
+        public static HoloComponentIdentifier BuildAudioComponentFromFile(HoloRoot root, string audioPath)
         {
-            if (!File.Exists(imagePath))
+            if (!File.Exists(audioPath))
                 return HoloComponentIdentifier.Nothing;
 
             // The extension is lower-cased so ".OGG" and ".ogg" are handled the same way.
-            var ext = Path.GetExtension(imagePath).ToLowerInvariant();
+            var ext = Path.GetExtension(audioPath).ToLowerInvariant();
 
             switch (ext)
             {
                 case ".ogg":
-                    var a1 = root.CreateNewRootComponent<AudioAssetHoloStreamComponent>();
-                    a1.Extension = ".ogg";
-                    a1.AudioData = File.ReadAllBytes(imagePath);
-                    a1.FileName = Path.GetFileName(imagePath);
+                    var oggAsset = root.CreateNewRootComponent<AudioAssetHoloStreamComponent>();
+                    oggAsset.Extension = ".ogg";
+                    oggAsset.AudioData = File.ReadAllBytes(audioPath);
+                    oggAsset.FileName = Path.GetFileName(audioPath);
                     // Length is the size of the file in bytes, not the play time.
-                    a1.Length = a1.AudioData.Length;
-                    a1.FileType = AudioAssetHoloStreamComponent.FileTypeEnum.Ogg;
+                    oggAsset.Length = oggAsset.AudioData.Length;
+                    oggAsset.FileType = AudioAssetHoloStreamComponent.FileTypeEnum.Ogg;
                     // New assets start as non-looping, non-spatial and not playing on awake.
-                    a1.Looping = false;
-                    a1.PlayOnAwake = false;
-                    a1.Spatial = false;
+                    oggAsset.Looping = false;
+                    oggAsset.PlayOnAwake = false;
+                    oggAsset.Spatial = false;
 
-                    return a1.ComponentId;
+                    return oggAsset.ComponentId;
                 case ".wav":
-                    var a2 = root.CreateNewRootComponent<AudioAssetHoloStreamComponent>();
-                    a2.Extension = ".wav";
-                    a2.AudioData = File.ReadAllBytes(imagePath);
-                    a2.FileName = Path.GetFileName(imagePath);
-                    a2.Length = a2.AudioData.Length;
-                    a2.FileType = AudioAssetHoloStreamComponent.FileTypeEnum.Wav;
-                    a2.Looping = false;
-                    a2.PlayOnAwake = false;
-                    a2.Spatial = false;
+                    var wavAsset = root.CreateNewRootComponent<AudioAssetHoloStreamComponent>();
+                    wavAsset.Extension = ".wav";
+                    wavAsset.AudioData = File.ReadAllBytes(audioPath);
+                    wavAsset.FileName = Path.GetFileName(audioPath);
+                    wavAsset.Length = wavAsset.AudioData.Length;
+                    wavAsset.FileType = AudioAssetHoloStreamComponent.FileTypeEnum.Wav;
+                    wavAsset.Looping = false;
+                    wavAsset.PlayOnAwake = false;
+                    wavAsset.Spatial = false;
 
-                    return a2.ComponentId;
+                    return wavAsset.ComponentId;
                 case ".mp3":
-                    var a3 = root.CreateNewRootComponent<AudioAssetHoloStreamComponent>();
-                    a3.Extension = ".mp3";
-                    a3.AudioData = File.ReadAllBytes(imagePath);
-                    a3.FileName = Path.GetFileName(imagePath);
-                    a3.Length = a3.AudioData.Length;
-                    a3.FileType = AudioAssetHoloStreamComponent.FileTypeEnum.Mp3;
-                    a3.Looping = false;
-                    a3.PlayOnAwake = false;
-                    a3.Spatial = false;
+                    var mp3Asset = root.CreateNewRootComponent<AudioAssetHoloStreamComponent>();
+                    mp3Asset.Extension = ".mp3";
+                    mp3Asset.AudioData = File.ReadAllBytes(audioPath);
+                    mp3Asset.FileName = Path.GetFileName(audioPath);
+                    mp3Asset.Length = mp3Asset.AudioData.Length;
+                    mp3Asset.FileType = AudioAssetHoloStreamComponent.FileTypeEnum.Mp3;
+                    mp3Asset.Looping = false;
+                    mp3Asset.PlayOnAwake = false;
+                    mp3Asset.Spatial = false;
 
-                    return a3.ComponentId;
+                    return mp3Asset.ComponentId;
                 default:
                     DebugOutput.Warning($"Audio format '{ext}' not supported. (yet).");
                     return HoloComponentIdentifier.Nothing;

@@ -65,7 +65,7 @@ namespace Velletra.Holo
             }
             else
             {
-                writer.Write((int)0);
+                writer.Write(0);
             }
         }
 

@@ -78,9 +78,9 @@ namespace Velletra.Holo
 		/// Convert a Velletra model to its raw HOLO form.
 		/// </summary>
 		/// <returns>HOLO component tree representing the parsed model.</returns>
-		public HoloRoot ConvertModel(string modelName, Model model, ImportSettings settings, Func<string, Stream> pathForDepedentFileResolution)
+		public HoloRoot ConvertModel(string modelName, Model model, ImportSettings settings, Func<string, Stream> dependentFileResolver)
 		{
-			contentResolver = pathForDepedentFileResolution;
+			contentResolver = dependentFileResolver;
 
 			foreach(var comp in model.Components)
 			{
@@ -258,14 +258,14 @@ namespace Velletra.Holo
 						var word = reader.ReadWord();
 						if (word == "v")
 						{
-							int vertexStrLen = 0;
+							int vertexValueCount = 0;
 							while (!reader.IsEndOfLine)
 							{
 								reader.ReadWord();
-								vertexStrLen++;
+								vertexValueCount++;
 							}
 
-							if (vertexStrLen > 3)
+							if (vertexValueCount > 3)
 								return true;
 							else
 								return false;

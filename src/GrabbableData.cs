@@ -25,15 +25,15 @@ namespace Velletra.Holo
 
         public override void Read(IBinaryReader reader)
         {
-            int a = reader.ReadInt32();
+            int rawMoveType = reader.ReadInt32();
             // In older streams, values above 2 are mapped to Free (0), so they never turn into
             // Ignore or Held.
             if (!reader.VersionAtOrAbove(HoloIO.HOLO_GrabBehaviorChanges))
             {
                  //modify to not hit ignore
-                 if (a > 2) a = 0;
+                 if (rawMoveType > (int)MovementTypeEnum.None) rawMoveType = (int)MovementTypeEnum.Free;
             }
-            MoveType = (MovementTypeEnum)a;
+            MoveType = (MovementTypeEnum)rawMoveType;
 
             // Older streams carry an extra bool after the int, which is read and thrown away to
             // keep the stream aligned.

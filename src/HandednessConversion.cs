@@ -167,12 +167,12 @@ namespace Velletra.Holo
 			}
 			else if (n.Component is GeometryAssetHoloStreamComponent) //Handle multiple-bound geometry-asset case
 			{
-				var mesh = n.Component as GeometryAssetHoloStreamComponent;
+				var geom = n.Component as GeometryAssetHoloStreamComponent;
 
 				// Skinning bind matrices follow the same correction as the parent so they stay
 				// consistent with the transformed bones.
-				if (mesh.Mesh.InverseBindingMatrices != null)
-					mesh.Mesh.InverseBindingMatrices = mesh.Mesh.InverseBindingMatrices.Select((ibm) => ibm * applyTo).ToList();
+				if (geom.Mesh.InverseBindingMatrices != null)
+					geom.Mesh.InverseBindingMatrices = geom.Mesh.InverseBindingMatrices.Select((ibm) => ibm * applyTo).ToList();
 			}
 			else
 			{

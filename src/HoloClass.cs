@@ -139,8 +139,7 @@ namespace Velletra.Holo
         }
         public T CreateNewComponent<T>(IHoloStreamComponent withParent) where T : class, IHoloStreamComponent, new()
         {
-            var useParent = withParent?.ComponentId ?? HoloComponentIdentifier.Nothing;
-            return CreateNewComponent<T>(useParent);
+            return CreateNewComponent<T>(withParent?.ComponentId ?? HoloComponentIdentifier.Nothing);
         }
 
         public T CreateNewComponent<T>(HoloComponentIdentifier withParent) where T : class, IHoloStreamComponent, new()
@@ -309,7 +308,7 @@ namespace Velletra.Holo
         /// <summary>
         /// All root components of type T
         /// </summary>
-        public IEnumerable<T> ComponentsOfType<T>() where T : class, IHoloStreamComponent => Roots.Select(c => c.Component).Where(c => c is T).Where(c => c is T).Cast<T>();
+        public IEnumerable<T> ComponentsOfType<T>() where T : class, IHoloStreamComponent => Roots.Select(c => c.Component).Where(c => c is T).Cast<T>();
 
         /// <summary>
         /// All root nodes whose component is of type T
@@ -352,8 +351,8 @@ namespace Velletra.Holo
             // An invalid parent id means the node is a root, so null is returned rather than the
             // HoloRoot that FindNode would give.
             if (node == null || node.Component == null || !node.Component.ParentComponentId.IsValid()) return null;
-            if (NodesById.TryGetValue(node.Component.ParentComponentId, out var node2))
-                return node2;
+            if (NodesById.TryGetValue(node.Component.ParentComponentId, out var parentNode))
+                return parentNode;
             return null;
         }
 
@@ -499,16 +498,16 @@ namespace Velletra.Holo
             if (!NodesById.TryGetValue(component.ComponentId, out child))
                 return;
 
-            HoloNode oldParentComp = null;
+            HoloNode oldParent = null;
             // If the recorded parent is not indexed the node is assumed to be in Roots; if it is
             // in neither, Remove does nothing.
-            NodesById.TryGetValue(component.ParentComponentId, out oldParentComp);
+            NodesById.TryGetValue(component.ParentComponentId, out oldParent);
 
             HoloNode newParent = null;
             NodesById.TryGetValue(newParentId, out newParent);
 
-            if (oldParentComp != null)
-                oldParentComp.Children.Remove(child);
+            if (oldParent != null)
+                oldParent.Children.Remove(child);
             else
                 Roots.Remove(child);
 

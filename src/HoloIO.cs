@@ -397,9 +397,9 @@ namespace Velletra.Holo
         /// Given a reader, parse the next block of data for the specific Holo type and insert the resulting component into the holo.
         /// </summary>
         /// <param name="r"></param>
-        /// <param name="o"></param>
+        /// <param name="root"></param>
         /// <returns></returns>
-        private static IHoloStreamComponent DoLoadNextHoloComponent(VersionedBinaryReader r, HoloRoot o)
+        private static IHoloStreamComponent DoLoadNextHoloComponent(VersionedBinaryReader r, HoloRoot root)
         {
             // A well-known id of 0 means a custom string id follows; see HoloTypeIdentifier.Read.
             HoloTypeIdentifier tti = BinaryStreamHelpers.Read<HoloTypeIdentifier>(r);
@@ -412,8 +412,8 @@ namespace Velletra.Holo
             }
             catch (EndOfStreamException x)
             {
-                DebugOutput.Error($"EndOfStream while loading Holo '{o.RootMetadata?.ObjectName}', component type id '{tti}'.");
-                throw new EndOfStreamException($"EndOfStream while loading Holo '{o.RootMetadata?.ObjectName}', component type id '{tti}': {x}", x);
+                DebugOutput.Error($"EndOfStream while loading Holo '{root.RootMetadata?.ObjectName}', component type id '{tti}'.");
+                throw new EndOfStreamException($"EndOfStream while loading Holo '{root.RootMetadata?.ObjectName}', component type id '{tti}': {x}", x);
             }
             catch (HoloComponentReadLengthMismatchException)
             {
@@ -427,17 +427,17 @@ namespace Velletra.Holo
             }
             HoloNode holoNode = new HoloNode();
             holoNode.Component = component;
-            o.InsertLoadedComponent(holoNode);
+            root.InsertLoadedComponent(holoNode);
             HoloNode parent;
             // Parents must come before their children in the stream. A child whose parent has not
             // been read yet, or whose parent id is empty, becomes a root and is not moved later.
-            if (o.NodesById.TryGetValue(component.ParentComponentId, out parent))
+            if (root.NodesById.TryGetValue(component.ParentComponentId, out parent))
             {
                 parent.Children.Add(holoNode);
             }
             else
             {
-                o.Roots.Add(holoNode);
+                root.Roots.Add(holoNode);
             }
 
             return component;
@@ -472,7 +472,7 @@ namespace Velletra.Holo
                     try
                     {
                         hsc = DoLoadNextHoloComponent(r, newRoot);
-                        pf?.Progress?.UpdateCurrentStep((float)inStream.Position, (float)inStream.Length, "");
+                        pf?.Progress?.UpdateCurrentStep(inStream.Position, inStream.Length, "");
                     }
                     catch (IOException e)
                     {
@@ -577,14 +577,14 @@ namespace Velletra.Holo
             // The set records ids already handed out, so a node reachable by more than one path is
             // written only once.
             var outline = holo.EnumerateAllChildrenDepthAndDependencyFirst(written);
-            foreach (var component in outline)
+            foreach (var node in outline)
             {
-                if (component != null && component.Component != null)
+                if (node != null && node.Component != null)
                 {
                     // Each record is its type id followed by its body, which is the layout
                     // DoLoadNextHoloComponent reads back.
-                    component.Component.ComponentTypeId.Write(writer);
-                    component.Component.Write(writer);
+                    node.Component.ComponentTypeId.Write(writer);
+                    node.Component.Write(writer);
                 }
             }
             writer.Flush();

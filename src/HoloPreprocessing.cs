@@ -57,12 +57,12 @@ namespace Velletra.Holo
 			// store known preprocessing settings in the root
 			if (settings.PreventAppResize)
 			{
-				root.RootMetadata.Metadata.Add(new MetadataHoloStreamComponent.MetadataEntry("ScaleDisabled", "true"));
+				root.RootMetadata.Metadata.Add(new MetadataHoloStreamComponent.MetadataEntry(HoloMeta.ScaleDisabled, "true"));
 			}
 
 			if (settings.PreventAppPlaceOnFloor)
 			{
-				root.RootMetadata.Metadata.Add(new MetadataHoloStreamComponent.MetadataEntry("ImportOffsetDisabled", "true"));
+				root.RootMetadata.Metadata.Add(new MetadataHoloStreamComponent.MetadataEntry(HoloMeta.ImportOffsetDisabled, "true"));
 			}
 
 			// Set up the animation layer--it depends on things like the hierarchy, and the transforms,
@@ -191,7 +191,7 @@ namespace Velletra.Holo
 				foreach (var seq in animationComponent.MatrixSequences?.ToList() ?? new List<AnimationKeyframeMatrixSequenceData>())
 				{
 					// TryGetValue overwrites animationClipLayer even on a miss. The value is only
-					// used when foundLayer is set, or after line 178 reassigns it.
+					// used when foundLayer is set, or after the last !foundLayer block reassigns it.
 					if (bannedComponents.TryGetValue(seq.TargetComponent, out animationClipLayer))
 					{
 						foundLayer = true;
@@ -356,7 +356,7 @@ namespace Velletra.Holo
 			// computes its own.
 			if (protectTransformList.Count == 0) { DetermineAnimatedTransformsToProtect(root); }
 
-			root.RootMetadata.Metadata.Add(new MetadataHoloStreamComponent.MetadataEntry("Optimized", "true"));
+			root.RootMetadata.Metadata.Add(new MetadataHoloStreamComponent.MetadataEntry(HoloMeta.Optimized, "true"));
 
 			int meshCount = 0, mergeCount = 0;
 			// Unique material groupings
@@ -402,7 +402,7 @@ namespace Velletra.Holo
 					List<ABehaviourHoloComponent> obBehaviors = objectNode.ComponentsOfType<ABehaviourHoloComponent>().ToList();
 
 					// 2) Split subgroups by identical behavior lists
-					var behaviorGroup = behaviorGroupedObjects.FirstOrDefault(oombb => oombb.Item1.SequenceEqual(obBehaviors, new HoloComponentComparator()));
+					var behaviorGroup = behaviorGroupedObjects.FirstOrDefault(existingGroup => existingGroup.Item1.SequenceEqual(obBehaviors, new HoloComponentComparator()));
 					if (behaviorGroup != null)
 					{
 						behaviorGroup.Item2.Add(o);
@@ -799,14 +799,14 @@ namespace Velletra.Holo
 			// the node are destroyed.
 			foreach (var cc in root.FindNode(t.ComponentId).ComponentsOfType<IHoloStreamComponent>().ToList())
 			{
-				if (cc is TransformNodeHoloStreamComponent ctnhsc1 && !(cc is SwitchTransformNodeStreamComponent))
+				if (cc is TransformNodeHoloStreamComponent childTransform && !(cc is SwitchTransformNodeStreamComponent))
 				{
-					ctnhsc1.Transform = ctnhsc1.Transform * t.Transform;
+					childTransform.Transform = childTransform.Transform * t.Transform;
 					root.MoveComponentToNewParent(cc, t.ParentComponentId);
 				}
-				else if (cc is ObjectHoloStreamComponent cc2)
+				else if (cc is ObjectHoloStreamComponent childObject)
 				{
-					cc2.OffsetTransform = cc2.OffsetTransform * t.Transform;
+					childObject.OffsetTransform = childObject.OffsetTransform * t.Transform;
 					root.MoveComponentToNewParent(cc, t.ParentComponentId);
 				}
 				else
@@ -814,7 +814,7 @@ namespace Velletra.Holo
 					root.DestroyComponent(cc);
 				}
 			}
-			root.DestroyComponent((IHoloStreamComponent)t);
+			root.DestroyComponent(t);
 		}
 
 		public static void CollapseOffsetTransform (HoloRoot root, ObjectHoloStreamComponent o)

@@ -63,7 +63,7 @@ namespace Velletra.Holo
 			var len = System.Math.Min(data.Length, 16);
 			for(int i = 0; i < len; i++)
 			{//Xor each byte into the 32-bit word, then multiply by the FNV prime
-				hash = unchecked((hash ^ (int)data[i]) * (int)0x01000193);
+				hash = unchecked((hash ^ data[i]) * 0x01000193);
 			}
 
 			return hash;

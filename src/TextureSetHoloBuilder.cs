@@ -118,9 +118,9 @@ namespace Velletra.Holo
 				// negated.
 				o.OffsetTransform = new Matrix34(Float3.XAxis, Float3.NegYAxis, Float3.NegZAxis, new Float3(0.2f * numInStack + additionalPlacementOffset * numInStack, 0.2f * stackNum + additionalPlacementOffset * stackNum, 0));
 
-				var pi = r.CreateNewComponent<PaintSourceBehaviourHoloComponent>(o.ComponentId);
-				pi.Data.PaintCategory = "Matte";
-				pi.Data.PaintId = Path.GetFileNameWithoutExtension(imgPath);
+				var paintSource = r.CreateNewComponent<PaintSourceBehaviourHoloComponent>(o.ComponentId);
+				paintSource.Data.PaintCategory = "Matte";
+				paintSource.Data.PaintId = Path.GetFileNameWithoutExtension(imgPath);
 			}
 		}
 	}

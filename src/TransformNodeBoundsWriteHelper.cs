@@ -170,9 +170,9 @@ namespace Velletra.Holo
 			}
 
 
-			foreach(var hObjNode in hn.NodesOfType<TransformNodeHoloStreamComponent>())
+			foreach(var childTransformNode in hn.NodesOfType<TransformNodeHoloStreamComponent>())
 			{
-				AccumulateBoundingBoxTransform(r, hObjNode, t, accum);
+				AccumulateBoundingBoxTransform(r, childTransformNode, t, accum);
 			}
 		}
 

@@ -61,16 +61,16 @@ namespace Velletra.Holo
 
 			for (int i = 0; i < mesh.Vertices.Count; i++)
 			{
-				//do all box mapping UV logic in unscaled mesh space to match arch ui
+				//do all box mapping UV logic in mesh space scaled like the transform to match arch ui
 				Float2 resultTexCoord = Float2.Origin;
 				Float3 resultTangent = Float3.Origin;
 
 				// Multiplies the vertex by the scale, so the mapping uses transformed lengths.
-				Float3 unscaled = mesh.Vertices[i] * localScale;
+				Float3 scaledPosition = mesh.Vertices[i] * localScale;
 				// Assumes there is one normal per vertex.
 				Float3 nrm = mesh.Normals[i];
 
-				GenerateMappingAt(unscaled, nrm, ref resultTexCoord, ref resultTangent);
+				GenerateMappingAt(scaledPosition, nrm, ref resultTexCoord, ref resultTangent);
 
 				// Existing lists may be shorter than the vertex count, so missing entries are
 				// appended instead of indexed.

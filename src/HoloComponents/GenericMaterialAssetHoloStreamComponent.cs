@@ -148,7 +148,7 @@ namespace Velletra.Holo.HoloComponents
             // This is written as a 32-bit integer to match ReadInt32 in DoRead.
             writer.Write(this.RenderOrderUnity);
             BinaryStreamHelpers.WriteDictionary(this.ScalarParameters, writer, (s, w) => w.Write(s), (f, w) => writer.Write(f));
-            BinaryStreamHelpers.WriteDictionary(this.VectorParameters, writer, (s, w) => w.Write(s), (f3, w) => f3.Write(writer));
+            BinaryStreamHelpers.WriteDictionary(this.VectorParameters, writer, (s, w) => w.Write(s), (vector, w) => vector.Write(writer));
             BinaryStreamHelpers.WriteDictionary(this.ColorParameters, writer, (s, w) => w.Write(s), (c, w) => c.Write(writer));
             BinaryStreamHelpers.WriteDictionary(this.TextureParameters, writer, (s, w) => w.Write(s), (c, w) => BinaryStreamHelpers.Write(w, c));
             BinaryStreamHelpers.WriteDictionary(this.KeywordParameters, writer, (s, w) => w.Write(s), (c, w) => w.Write(c));

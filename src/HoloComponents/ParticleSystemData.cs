@@ -106,10 +106,10 @@ namespace Velletra.Holo.HoloComponents
 			Mode = reader.ReadInt32();
 			Constant = reader.ReadSingle();
 			ConstantMin = reader.ReadSingle();
-			BinaryStreamHelpers.ReadList<ParticleMinMaxCurveKey>(out var l, reader);
-			Keys = l;
-			BinaryStreamHelpers.ReadList<ParticleMinMaxCurveKey>(out var l2, reader);
-			KeysMin = l2;
+			BinaryStreamHelpers.ReadList<ParticleMinMaxCurveKey>(out var keys, reader);
+			Keys = keys;
+			BinaryStreamHelpers.ReadList<ParticleMinMaxCurveKey>(out var keysMin, reader);
+			KeysMin = keysMin;
 			CurveMultiplier = reader.ReadSingle();
 		}
 

@@ -56,13 +56,13 @@ namespace Velletra.Holo.HoloComponentsLegacy
             var detailMask = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
             var secondaryAlbedoMap = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
             var secondaryNormalMap = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
-            var scondaryAlbedoDefault = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
+            var secondaryAlbedoDefault = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
             var texAoColor = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
             var texAoMask = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
             var lightMap = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
             TextureParameters["LightMap"] = lightMap;
-            var lightMap2 = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
-            TextureParameters["LightMapAo"] = lightMap2;
+            var lightMapAo = BinaryStreamHelpers.Read<HoloComponentIdentifier>(reader);
+            TextureParameters["LightMapAo"] = lightMapAo;
 
             var metallicStrength = reader.ReadSingle();
             ScalarParameters["MetallicStrength"] = metallicStrength;

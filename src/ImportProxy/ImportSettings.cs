@@ -38,9 +38,9 @@ namespace Velletra.Holo.ImportProxy
 		/// </summary>
 		public void FromCmdLine(IEnumerable<string> args)
 		{
-			foreach(string i in args)
+			foreach(string arg in args)
 			{
-				switch(i)
+				switch(arg)
 				{
 					case "-prevresize":                    PreventAppResize                      = true; break;
 					case "-prevplaceonfloor":              PreventAppPlaceOnFloor                = true; break;

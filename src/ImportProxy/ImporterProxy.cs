@@ -306,13 +306,13 @@ namespace Velletra.Holo.ImportProxy
 
                         if (progressItems.Length >= 3)
                         {
-                            var progress = Parse.ParseSingle(progressItems[0]) ?? 0f;
+                            var overallProgress = Parse.ParseSingle(progressItems[0]) ?? 0f;
                             // Only the second number is passed on as the step's progress;
                             // unparsable numbers fall back to 0.
-                            var status = Parse.ParseSingle(progressItems[1]) ?? 0f;
+                            var stepProgress = Parse.ParseSingle(progressItems[1]) ?? 0f;
                             var statusMessage = string.Join(":", progressItems.Skip(2).ToArray());
 
-                            pf?.Progress?.UpdateCurrentStep(status, statusMessage);
+                            pf?.Progress?.UpdateCurrentStep(stepProgress, statusMessage);
                         }
                     }
                     else
